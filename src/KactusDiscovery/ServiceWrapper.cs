@@ -1,0 +1,25 @@
+using System.ServiceModel;
+
+namespace KactusDiscovery
+{
+    /// <summary>
+    /// Builds the WCF channel for the contract T at net.tcp://HOST:PORT/ followed by the contract's
+    /// name, over a net.tcp binding without security, since the contract requires a session.
+    /// </summary>
+    public class ServiceWrapper<T>
+    {
+        /// <summary>
+        /// valueA is the application server's host name and valueB its port.
+        /// </summary>
+        public ServiceWrapper(string valueA, string valueB)
+        {
+            var direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion).CreateChannel();
+        }
+
+        /// <summary>
+        /// The new channel; it also implements IClientChannel.
+        /// </summary>
+        public T Channel { get; private set; }
+    }
+}
