@@ -46,8 +46,10 @@ namespace KNmPriteBD
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
-        /// A communication or timeout failure rebuilds the channel, logs in again and retries once.
-        /// A failure on the retry is not caught and reaches the COM caller untranslated.
+        /// A communication failure rebuilds the channel, logs in again and retries once. A failure on
+        /// the retry is not caught and reaches the COM caller untranslated. A timeout rebuilds the
+        /// channel and logs in again but does not resend, since the server may already have applied
+        /// the delta: it raises the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -70,11 +72,10 @@ namespace KNmPriteBD
                 var return_value2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return return_value2 ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var return_value2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return return_value2 ?? DBNull.Value;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -291,13 +292,13 @@ namespace KNmPriteBD
         }
 
         /// <summary>
-        /// Builds a new channel on every call. The previous channel is neither closed nor aborted
-        /// here.
+        /// Builds a new channel on every call, and aborts the previous one, which may be faulted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             var discovery = new ServiceWrapper<IKNmPriteWCF>(valueA, valueB);
             com = discovery.Channel;
         }
@@ -308,7 +309,8 @@ namespace KNmPriteBD
 
         /// <summary>
         /// Stores p_data_in before casting, so a later reconnect reuses it. A non-array input
-        /// throws inside the try and becomes a COMException.
+        /// throws inside the try and becomes a COMException. A communication failure or timeout
+        /// returns 1, the failure result, with the exception's text.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -329,13 +331,13 @@ namespace KNmPriteBD
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch(TimeoutException Ex)
             {
                 p_data_out = 0;
                 p_txtError = Ex.Message;
-                return 0;
+                return 1;
             }
             catch(Exception Ex)
             {
@@ -513,8 +515,9 @@ namespace KNmPriteBD
         }
 
         /// <summary>
-        /// Reconnects, logs in again and retries once on communication or timeout failure, like
-        /// AS_ApplyUpdates. A failure on the retry escapes untranslated.
+        /// Reconnects, logs in again and retries once on communication failure, like AS_ApplyUpdates.
+        /// A failure on the retry escapes untranslated. A timeout reconnects and logs in again but
+        /// does not run the statement a second time: it raises the inactivity message.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -524,9 +527,6 @@ namespace KNmPriteBD
             object[] vin2;
             object[] vout2;
             int res2;
-            object[] vin3;
-            object[] vout3;
-            int res3;
             try
             {
                 vin = (object[])pDataIN;
@@ -546,13 +546,10 @@ namespace KNmPriteBD
                 pDataOUT = vout2;
                 return res2;
             }
-            catch(TimeoutException)
+            catch(TimeoutException ex)
             {
                 InicializaServer();
-                vin3 = (object[])pDataIN;
-                res3 = com.EjecutarSQL(vin3, out vout3, out pStError);
-                pDataOUT = vout3;
-                return res3;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

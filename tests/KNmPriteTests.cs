@@ -225,11 +225,25 @@ namespace KNmPriteBD.Tests
             kn.AS_ApplyUpdates("Turnos", Paquete("turno"), 0, out cuenta, ref ownerData);
             Caer();
             Assert.Equal(Paquete("turno"), GetRecords("Turnos", "", DBNull.Value));
+        }
+
+        /// <summary>
+        /// The server may have done the work before the reply timed out, so these two reconnect
+        /// and log in again without sending the call a second time.
+        /// </summary>
+        [Fact]
+        public void TrasUnTimeout_AS_ApplyUpdatesYEjecutarSQL_ReconectanSinReenviar()
+        {
+            kn.AS_ApplyUpdates("Turnos", Paquete("turno"), 0, out cuenta, ref ownerData);
             Caer();
-            Assert.Equal(DBNull.Value, kn.AS_ApplyUpdates("Turnos", Paquete("otro"), 0, out cuenta, ref ownerData));
+            var ex = Assert.Throws<COMException>(() => kn.AS_ApplyUpdates("Turnos", Paquete("otro"), 0, out cuenta, ref ownerData));
+            Assert.Contains(Inactividad, ex.Message);
+            Assert.Equal(Paquete("turno"), GetRecords("Turnos", "", DBNull.Value));
             Caer();
-            Assert.Equal(0, kn.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
-            Assert.Equal(new object[] { "SELECT 2" }, (object[])salida);
+            ex = Assert.Throws<COMException>(() => kn.EjecutarSQL(new object[] { "SELECT 2" }, out salida, out error));
+            Assert.Contains(Inactividad, ex.Message);
+            Assert.Equal(0, kn.EjecutarSQL(new object[] { "SELECT 3" }, out salida, out error));
+            Assert.Equal(new object[] { "SELECT 3" }, (object[])salida);
         }
 
         [Fact]
@@ -243,7 +257,7 @@ namespace KNmPriteBD.Tests
         }
 
         [Fact]
-        public void TrasCaerLaSesion_LosQueNoReconectanDanCOMExceptionYProgramLoginDaCero()
+        public void TrasCaerLaSesion_LosQueNoReconectanDanCOMExceptionYProgramLoginDaUno()
         {
             var llamadas = LlamadasSinReconexion(kn);
             for (int i = 0; i < llamadas.Length; i++)
@@ -255,7 +269,7 @@ namespace KNmPriteBD.Tests
             }
             Conectar(kn);
             Caer();
-            Assert.Equal(0, kn.ProgramLogin(datosLogin, out salida, out error));
+            Assert.Equal(1, kn.ProgramLogin(datosLogin, out salida, out error));
             Assert.Equal(0, salida);
             Assert.NotEmpty(error);
         }
