@@ -35,8 +35,8 @@ namespace KNmPriteBD
         /// Endpoint arguments kept so that InicializaServer can rebuild the channel with the same
         /// values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
         #region IAppServer Members
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace KNmPriteBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -294,13 +294,12 @@ namespace KNmPriteBD
         /// <summary>
         /// Builds a new channel on every call, and aborts the previous one, which may be faulted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
             if (com != null) ((IClientChannel)com).Abort();
-            var discovery = new ServiceWrapper<IKNmPriteWCF>(valueA, valueB);
-            com = discovery.Channel;
+            com = new ServiceWrapper<IKNmPriteWCF>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
