@@ -53,14 +53,11 @@ namespace KNmPriteBD
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object return_value;
-
             try
             {
-                return_value = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull.Value, so COM receives an empty variant rather than
                 // nothing.
-                return return_value ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException Ex)
             {
@@ -69,8 +66,7 @@ namespace KNmPriteBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var return_value2 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return return_value2 ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (TimeoutException ex)
             {
@@ -94,9 +90,7 @@ namespace KNmPriteBD
             if (Params is DBNull) Params = "";
             
             object[] parametros;
-            // The DBNull check can never be true once Params is an array. DBNull was already
-            // replaced above.
-            if (Params is Object[] && !(Params is DBNull)) 
+            if (Params is object[])
                 parametros = (object[])Params;
             else
             {
@@ -119,16 +113,16 @@ namespace KNmPriteBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var return_value2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                return_value = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return return_value2;
+                return return_value;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var return_value2 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
+                return_value = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return return_value2;
+                return return_value;
             }
             catch (Exception ex)
             {
@@ -466,9 +460,7 @@ namespace KNmPriteBD
         {
             try
             {
-                var vin = (object[])pDataIN;
-                int res =  com.GenerarRMT(vin);
-                return res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch(FaultException Ex)
             {
@@ -523,9 +515,6 @@ namespace KNmPriteBD
             object[] vin;
             object[] vout;
             int res;
-            object[] vin2;
-            object[] vout2;
-            int res2;
             try
             {
                 vin = (object[])pDataIN;
@@ -540,10 +529,10 @@ namespace KNmPriteBD
             catch(CommunicationException)
             {
                 InicializaServer();
-                vin2 = (object[])pDataIN;
-                res2 = com.EjecutarSQL(vin2, out vout2, out pStError);
-                pDataOUT = vout2;
-                return res2;
+                vin = (object[])pDataIN;
+                res = com.EjecutarSQL(vin, out vout, out pStError);
+                pDataOUT = vout;
+                return res;
             }
             catch(TimeoutException ex)
             {
